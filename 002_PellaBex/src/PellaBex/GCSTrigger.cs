@@ -129,7 +129,7 @@ namespace PellaBex
             // First, look for Sensoray - mid2253.dll
             string dllLocation = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), @"mid2253.dll");
             // Either the 32-bit or the 64-bit DLL is enough to attempt the Sensoray connection.
-            string dll64Location = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), @"mid2253_64.dll");
+            string dll64Location = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), @"mid2253_x64.dll");
             if (File.Exists(dllLocation) || File.Exists(dll64Location))
             {
                 S2253 = new Sensoray2253();
@@ -212,10 +212,9 @@ namespace PellaBex
         /// </summary>
         public void Stop()
         {
-            // Sensoray polling is not cancelled here; its loop keeps running until the worker is
-            // cancelled elsewhere.
             if(DeviceType == TriggerDeviceType.DLL2253)
             {
+                bgwPoll.CancelAsync();
                 S2253.Disconnect();
             }
             else if (DeviceType == TriggerDeviceType.XI100D_SDI)
@@ -414,10 +413,9 @@ namespace PellaBex
                         }
                         if (val2 != val1)
                         {
-                            // The second input line is also reported as GPIO1, so handlers cannot
-                            // tell the two lines apart by the gpio field.
+                            // The second input line is reported as GPIO2.
                             TriggerArgs data = new TriggerArgs();
-                            data.gpio = GPIO.GPIO1;
+                            data.gpio = GPIO.GPIO2;
                             if (val2)
                                 data.EdgeType = TriggerEdgeType.RisingEdge;
                             else
