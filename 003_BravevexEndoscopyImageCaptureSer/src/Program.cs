@@ -23,7 +23,7 @@ namespace Bravevex.Endoscopy.ImageCaptureService
             // there are no policy errors at all.
             ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
 
-            var servicesToRun = new ServiceBase[] { new ImageCaptureService() };
+            var servicesToRun = new ServiceBase[] { new Intrastructure.ImageCaptureService() };
             // When run from a console, OnStart is invoked by reflection because it is protected,
             // so the service can be debugged without installing it.
             if (Environment.UserInteractive)

@@ -24,7 +24,7 @@ namespace Bravevex.Endoscopy.ImageCaptureService
 
         public static int VideoAvgFps => ConvertToInt("VideoAvgFps", 25);
 
-        public static TriggerDeviceType TriggerDeviceType => ConvertToEnumOrDefault("TriggerDeviceType", TriggerDeviceType.USB);
+        public static TriggerDeviceType TriggerDeviceType => ConvertToEnumOrDefault("TriggerDeviceType", TriggerDeviceType.XI100D_SDI);
 
         private static T ConvertToEnumOrDefault<T>(string settingName, T defaultValue)
             where T : struct

@@ -2,6 +2,16 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Devices
 {
     public class ImageCaptureEventRaisedArgs : System.EventArgs
     {
+        public ImageCaptureEventRaisedArgs(Bravevex.Endoscopy.ImageCaptureService.Intrastructure.CommandType command)
+            : this(command, null, null)
+        {
+        }
+
+        public ImageCaptureEventRaisedArgs(Bravevex.Endoscopy.ImageCaptureService.Intrastructure.CommandType command, string message)
+            : this(command, message, null)
+        {
+        }
+
         public ImageCaptureEventRaisedArgs(
             Bravevex.Endoscopy.ImageCaptureService.Intrastructure.CommandType command, string message, byte[] imageData)
         {

@@ -134,7 +134,9 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Intrastructure
             // settings.
             _imageHost.AddServiceEndpoint(typeof(IImageCaptureService), new NetTcpBinding(SecurityMode.None), "");
             _imageHost.Description.Behaviors.Add(new ServiceMetadataBehavior());
-            _imageHost.AddServiceEndpoint(typeof(IMetadataExchange), MetadataExchangeBindings.CreateMexTcpBinding(), "mex");
+            // Mono opens one listener per endpoint address, so a mex endpoint on the same port fails there.
+            if (Type.GetType("Mono.Runtime") == null)
+                _imageHost.AddServiceEndpoint(typeof(IMetadataExchange), MetadataExchangeBindings.CreateMexTcpBinding(), "mex");
 
             // If this fails, proceed anyway
 

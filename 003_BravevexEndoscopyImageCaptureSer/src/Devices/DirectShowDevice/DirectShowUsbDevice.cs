@@ -65,7 +65,7 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Devices.DirectShowDevice
             }
 
             CaptureDeviceInstanceNumber = captureInstanceNumber;
-            _trigger = new GCSTrigger(TriggerDeviceType.FootPedalOrMem3, TriggerEdgeType.TrueOnFalling);
+            _trigger = new GCSTrigger(TriggerDeviceType.XI100D_SDI, TriggerEdgeType.FallingEdge);
             _trigger.triggered += Triggered;
             _initialised = true;
         }

@@ -52,7 +52,7 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Devices.Sensoray
             ConfigureImageOutput(clientApiVersion);
 
             CaptureDeviceInstanceNumber = captureInstanceNumber;
-            _trigger = new GCSTrigger(TriggerDeviceType.Sensoray, TriggerEdgeType.TrueOnFalling);
+            _trigger = new GCSTrigger(TriggerDeviceType.DLL2253, TriggerEdgeType.FallingEdge);
             _trigger.triggered += Triggered;
             _initialised = true;
         }

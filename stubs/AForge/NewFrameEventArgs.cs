@@ -1,0 +1,18 @@
+// Stand-in for AForge.Video's frame event: the frame a video source delivers.
+using System;
+using System.Drawing;
+
+namespace AForge.Video
+{
+    public delegate void NewFrameEventHandler(object sender, NewFrameEventArgs eventArgs);
+
+    public class NewFrameEventArgs : EventArgs
+    {
+        public NewFrameEventArgs(Bitmap frame)
+        {
+            Frame = frame;
+        }
+
+        public Bitmap Frame { get; }
+    }
+}
