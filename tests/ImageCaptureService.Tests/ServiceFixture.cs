@@ -12,6 +12,7 @@ using System.Threading;
 using System.Xml.Linq;
 using Bravevex.EMS.ImageCaptureTestClient.ImageCaptureRef;
 using Xunit;
+using Contract = Bravevex.Endoscopy.ImageCaptureService.Intrastructure;
 
 namespace ImageCaptureService.Tests
 {
@@ -52,6 +53,7 @@ namespace ImageCaptureService.Tests
                 config.Descendants("add").Single(a => (string)a.Attribute("key") == key).SetAttributeValue("value", value);
             config.Save(ConfigFile);
 
+            Assert.False(PortOpen(4509), "port 4509 is already in use");
             File.Delete(_lockFile);
             _logStart = File.Exists(LogFile) ? new FileInfo(LogFile).Length : 0;
             var start = new ProcessStartInfo("mono-service", $"--no-daemon -l:{_lockFile} ImageCaptureService.exe") { WorkingDirectory = Folder, UseShellExecute = false };
@@ -212,6 +214,36 @@ namespace ImageCaptureService.Tests
             }
         }
 
-        public void Dispose() => Proxy.Abort();
+        /// <summary>
+        /// A channel on the service's own contract, for the operation the generated proxy lacks
+        /// (StartWithJsonOptions); its events arrive in the same queue.
+        /// </summary>
+        public Contract.IImageCaptureService OpenServiceContract()
+        {
+            _factory = new DuplexChannelFactory<Contract.IImageCaptureService>(new InstanceContext(new ContractCallback(this)), Binding(), new EndpointAddress("net.tcp://localhost:4509/ImageCapture"));
+            return _factory.CreateChannel();
+        }
+
+        DuplexChannelFactory<Contract.IImageCaptureService> _factory;
+
+        [CallbackBehavior(UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple)]
+        class ContractCallback : Contract.IPushImageDataCallback
+        {
+            readonly TestClient _client;
+
+            public ContractCallback(TestClient client)
+            {
+                _client = client;
+            }
+
+            public void ImageServiceMessage(Contract.ImageCaptureEvent e) =>
+                _client.ImageServiceMessage(new ImageCaptureEvent { Command = (CommandType)e.Command, Message = e.Message, ImageData = e.ImageData });
+        }
+
+        public void Dispose()
+        {
+            _factory?.Abort();
+            Proxy.Abort();
+        }
     }
 }

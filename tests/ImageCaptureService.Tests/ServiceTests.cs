@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.ServiceModel;
 using Bravevex.EMS.ImageCaptureTestClient.ImageCaptureRef;
 using Xunit;
-using Contract = Bravevex.Endoscopy.ImageCaptureService.Intrastructure;
 
 namespace ImageCaptureService.Tests
 {
@@ -88,37 +87,16 @@ namespace ImageCaptureService.Tests
         [Fact]
         public void Json_options_fall_back_to_loopback_honour_max_fps_and_fault_without_client_version()
         {
-            var client = new TestClient();
-            var factory = new DuplexChannelFactory<Contract.IImageCaptureService>(new InstanceContext(new JsonCallback(client)), TestClient.Binding(), new EndpointAddress("net.tcp://localhost:4509/ImageCapture"));
-            var service = factory.CreateChannel();
-            try
+            using (var client = new TestClient())
             {
+                var service = client.OpenServiceContract();
                 Assert.True(service.StartWithJsonOptions("{\"deviceType\":\"NoSuchDevice\",\"clientApiVersion\":21,\"maxFramesPerSecond\":4}"));
                 client.Next(CommandType.ScopeConnectedMessage);
                 var previews = client.Collect(2000).Count(e => e.Command == CommandType.PreviewStreamImage);
                 Assert.InRange(previews, 5, 10);
                 Assert.Throws<FaultException>(() => service.StartWithJsonOptions("{\"deviceType\":\"LoopBackTest\"}"));
-            }
-            finally
-            {
                 client.Proxy.Stop();
-                factory.Abort();
-                client.Dispose();
             }
-        }
-
-        [CallbackBehavior(UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple)]
-        class JsonCallback : Contract.IPushImageDataCallback
-        {
-            readonly TestClient _client;
-
-            public JsonCallback(TestClient client)
-            {
-                _client = client;
-            }
-
-            public void ImageServiceMessage(Contract.ImageCaptureEvent e) =>
-                _client.ImageServiceMessage(new ImageCaptureEvent { Command = (CommandType)e.Command, Message = e.Message, ImageData = e.ImageData });
         }
 
         [Fact]
