@@ -150,11 +150,12 @@ namespace ImageCaptureService.Tests
             Assert.Equal(name + ".mp4", stopped.Message);
             var copy = Path.Combine(Path.GetTempPath(), stopped.Message);
             File.WriteAllBytes(copy, stopped.ImageData);
-            var probe = Process.Start(new ProcessStartInfo("ffprobe", $"-v error -select_streams v:0 -show_entries stream=codec_name,width,height -of csv=p=0 {copy}") { UseShellExecute = false, RedirectStandardOutput = true });
-            var streams = probe.StandardOutput.ReadToEnd().Trim();
+            var probe = Process.Start(new ProcessStartInfo("ffprobe", $"-v error -select_streams v:0 -show_entries stream=codec_name,width,height,duration -of csv=p=0 {copy}") { UseShellExecute = false, RedirectStandardOutput = true });
+            var stream = probe.StandardOutput.ReadToEnd().Trim().Split(',');
             probe.WaitForExit();
             File.Delete(copy);
-            Assert.Equal("mpeg4,720,576", streams);
+            Assert.Equal("mpeg4,720,576", string.Join(",", stream.Take(3)));
+            Assert.InRange(double.Parse(stream[3], System.Globalization.CultureInfo.InvariantCulture), 1.4, 2.4);
             return stopped.Message;
         }
 

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.ServiceModel;
+using System.Threading.Tasks;
 using Bravevex.EMS.ImageCaptureTestClient.ImageCaptureRef;
 using Xunit;
 
@@ -39,13 +40,13 @@ namespace ImageCaptureService.Tests
         }
 
         [Fact]
-        public void Policy_is_served_over_http()
+        public async Task Policy_is_served_over_http()
         {
             using (var http = new HttpClient())
             {
-                var response = http.GetAsync("http://localhost/clientaccesspolicy.xml").Result;
+                var response = await http.GetAsync("http://localhost/clientaccesspolicy.xml");
                 Assert.Equal("application/xml", response.Content.Headers.ContentType.MediaType);
-                Assert.Contains("<socket-resource port=\"4509\" protocol=\"tcp\" />", response.Content.ReadAsStringAsync().Result);
+                Assert.Contains("<socket-resource port=\"4509\" protocol=\"tcp\" />", await response.Content.ReadAsStringAsync());
             }
         }
 

@@ -9,7 +9,7 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Devices.LoopbackTest
     /// <summary>
     /// A capture device without hardware: it streams generated frames showing their capture time,
     /// each sent with that time (UTC, round-trip format) as its message, 25 a second unless the
-    /// client asks for fewer.
+    /// client gives a maximum frame rate.
     /// </summary>
     public class LoopbackTimeTestDevice : IImageCaptureDevice, IImageCaptureDeviceMockTrigger
     {
@@ -34,7 +34,7 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Devices.LoopbackTest
             CaptureDeviceInstanceNumber = captureInstanceNumber;
             // Clients below API version 20 only support PNG stills.
             _captureStillIsJpeg = clientApiVersion >= 20;
-            _frameIntervalMilliseconds = 1000 / Math.Min(maxFramesPerSecond ?? DefaultFramesPerSecond, DefaultFramesPerSecond);
+            _frameIntervalMilliseconds = 1000 / (maxFramesPerSecond ?? DefaultFramesPerSecond);
         }
 
         public bool Start()
