@@ -1,6 +1,7 @@
 // Stand-in for AForge.Video.DirectShow's VideoCaptureDevice, no DirectShow: the frames are the image
 // files of the device's folder in name order, looping, about 25 a second. The folder is read again on
-// each pass, so an emptied folder stops the frames as a lost signal would.
+// each pass, so an emptied folder stops the frames as a lost signal would; an image that cannot be read
+// when its turn comes (gone, or not an image) gives no frame and ends that pass.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -68,7 +69,10 @@ namespace AForge.Video.DirectShow
                     continue;
                 foreach (var file in files)
                 {
-                    using (var frame = (Bitmap)Load(file).Clone())
+                    Bitmap image;
+                    try { image = Load(file); }
+                    catch (Exception) { break; }
+                    using (var frame = (Bitmap)image.Clone())
                         NewFrame?.Invoke(this, new NewFrameEventArgs(frame));
                     if (_stopEvent.WaitOne(40))
                         return;
