@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -44,6 +45,23 @@ namespace Bravevex.Endoscopy.ImageCaptureService
 
         [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
         private static extern EXECUTION_STATE SetThreadExecutionState(EXECUTION_STATE esFlags);
+
+        /// <summary>
+        /// The execution state belongs to the thread that sets it, so every SetThreadExecutionState
+        /// call runs on this one thread.
+        /// </summary>
+        private static readonly BlockingCollection<System.Threading.Tasks.Task<EXECUTION_STATE>> ExecutionStateCalls = StartExecutionStateThread();
+
+        private static BlockingCollection<System.Threading.Tasks.Task<EXECUTION_STATE>> StartExecutionStateThread()
+        {
+            var calls = new BlockingCollection<System.Threading.Tasks.Task<EXECUTION_STATE>>();
+            new System.Threading.Thread(() =>
+            {
+                foreach (var call in calls.GetConsumingEnumerable())
+                    call.RunSynchronously();
+            }) { IsBackground = true, Name = "Execution state" }.Start();
+            return calls;
+        }
 
         public Service()
         {
@@ -177,11 +195,12 @@ namespace Bravevex.Endoscopy.ImageCaptureService
         private void SuspendPowerSaving(bool suspendPowerSaving)
         {
             // ES_CONTINUOUS on its own clears the earlier SYSTEM_REQUIRED request. This state is
-            // per thread, so the call that restores it may run on a different thread from the one
-            // that set it.
-            var res = SetThreadExecutionState(suspendPowerSaving 
+            // per thread, so the call runs on the execution state thread that made the request.
+            var call = new System.Threading.Tasks.Task<EXECUTION_STATE>(() => SetThreadExecutionState(suspendPowerSaving 
                 ? EXECUTION_STATE.ES_SYSTEM_REQUIRED | EXECUTION_STATE.ES_CONTINUOUS 
-                : EXECUTION_STATE.ES_CONTINUOUS);
+                : EXECUTION_STATE.ES_CONTINUOUS));
+            ExecutionStateCalls.Add(call);
+            var res = call.GetAwaiter().GetResult();
 
             // A return of 0 means the call failed, and res is then always 0 in the message.
             if (res == 0)
@@ -417,7 +436,9 @@ namespace Bravevex.Endoscopy.ImageCaptureService
             if (restartTimer && _frameRecievedTimer.Enabled)
                 _frameRecievedTimer.Stop();
 
-            if (_client != null)
+            // Read once, as Stop may clear _client on another thread.
+            var client = _client;
+            if (client != null)
             {
                 _logger.Trace<int, CommandType, string>("EventRaised from capture {0} ({1}{2})", instanceNumber, e.Command, string.IsNullOrWhiteSpace(e.Message) ? "" : ", \"" + e.Message + "\"");
 
@@ -446,7 +467,7 @@ namespace Bravevex.Endoscopy.ImageCaptureService
 
                 try
                 {
-                    _client.ImageServiceMessage(new ImageCaptureEvent
+                    client.ImageServiceMessage(new ImageCaptureEvent
                     {
                         Command = e.Command,
                         Message = e.Message,
@@ -458,7 +479,7 @@ namespace Bravevex.Endoscopy.ImageCaptureService
                     _logger.Fatal(ex, "Failed sending message to client");
                     // A failed callback usually means the client has gone. BailOut runs on another
                     // task because it needs ImageCaptureLock, which the caller may already hold.
-                    System.Threading.Tasks.Task.Factory.StartNew(BailOut);
+                    System.Threading.Tasks.Task.Factory.StartNew(() => BailOut(client));
                 }
             }
             else
@@ -475,10 +496,16 @@ namespace Bravevex.Endoscopy.ImageCaptureService
             _frameRecievedTimer.Start();
         }
 
-        void BailOut()
+        void BailOut(IPushImageDataCallback client)
         {
-            _client = null;
-            Stop();
+            lock (ImageCaptureLock)
+            {
+                // A client that has started since the failed send keeps its session.
+                if (_client != client)
+                    return;
+                _client = null;
+                Stop();
+            }
         }
 
         public bool Stop()

@@ -18,6 +18,8 @@ namespace Bravevex.Endoscopy.ImageCaptureService
 
         public static string DirectShowVideoInputDeviceName => GetSetting("DirectShowVideoInputDeviceName");
 
+        public static string PolicyAllowedDomains => GetSetting("PolicyAllowedDomains");
+
         public static double SensorayStopSleepSeconds => ConvertToDouble("SensorayStopSleepSeconds", 3);
 
         public static int VideoBitrate => ConvertToInt("VideoBitrate", 3000000);

@@ -84,6 +84,7 @@ int S2253_SetClock(user_clock *clk, int devid) { clock_value = *clk; return atta
 int S2253_SetVidSys(int system, int devid) { vid_sys = system; return attached() ? OK : NO_DEVICE; }
 int S2253_GetVidSys(int *system, int devid) { *system = vid_sys; return attached() ? OK : NO_DEVICE; }
 int S2253_SetInterpolateMode(int mode, int devid) { interpolate = mode; return OK; }
+int S2253_GetInterpolateMode(int *mode, int devid) { *mode = interpolate; return OK; }
 int S2253_SetOutputMode(int mode, int devid) { output_mode = mode; return OK; }
 int S2253_SetOutputVGA(int enable, int devid) { output_vga = enable; return OK; }
 int S2253_SetGpioOutput(int value, int devid) { gpio_output = value; return OK; }

@@ -5,9 +5,11 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Bravevex.Endoscopy.ImageCaptureService.Devices.DirectShowDevice;
 using Bravevex.EMS.ImageCaptureTestClient.ImageCaptureRef;
 using PellaBex;
 using Xunit;
+using Contract = Bravevex.Endoscopy.ImageCaptureService.Intrastructure;
 
 namespace ImageCaptureService.Tests
 {
@@ -139,6 +141,41 @@ namespace ImageCaptureService.Tests
                 Assert.Equal(new Size(640, 480), SizeOf(client.Next(CommandType.PreviewStreamImage).ImageData));
                 Assert.True(client.Proxy.Stop());
             }
+        }
+
+        [Fact]
+        public void Xi100d_device_starts_again_after_stop_and_records_again_under_the_same_name()
+        {
+            AttachDongle();
+            Environment.SetEnvironmentVariable("STUB_DEVICES", _service.Devices);
+            var device = new DirectShowUsbDevice();
+            var previews = 0;
+            device.OnEventRaised += (sender, e) =>
+            {
+                if (e.Command == Contract.CommandType.PreviewStreamImage)
+                    Interlocked.Increment(ref previews);
+            };
+            device.Initialise(1, 21, null);
+            var name = Guid.NewGuid().ToString("N");
+            for (var run = 0; run < 2; run++)
+            {
+                Interlocked.Exchange(ref previews, 0);
+                Assert.True(device.Start());
+                Assert.True(device.StartRecording(name));
+                Thread.Sleep(1000);
+                var file = device.StopRecording();
+                Assert.Equal(name + ".mp4", Path.GetFileName(file));
+                Assert.True(File.Exists(file));
+                Assert.InRange(previews, 2, 40);
+
+                device.Stop();
+                var stoppedAt = previews;
+                Thread.Sleep(300);
+                Assert.Equal(stoppedAt, previews);
+                if (run == 1)
+                    File.Delete(file);
+            }
+            Environment.SetEnvironmentVariable("STUB_DEVICES", null);
         }
 
         string Record(TestClient client)

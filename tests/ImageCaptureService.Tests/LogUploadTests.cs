@@ -48,7 +48,7 @@ namespace ImageCaptureService.Tests
                 ServiceFixture.WaitUntil(() => File.Exists(Path.Combine(_received, "upload-1.json")), 20000);
             }
             var fields = JObject.Parse(File.ReadAllText(Path.Combine(_received, "upload-1.json")));
-            Assert.Equal(Dns.GetHostEntry(Dns.GetHostName()).HostName, (string)fields["MachineName"]);
+            Assert.Equal(Environment.MachineName, (string)fields["MachineName"]);
             Assert.Equal("5.4.3", (string)fields["ClientVersion"]);
             using (var zip = ZipFile.OpenRead(Path.Combine(_received, "upload-1.zip")))
                 Assert.Contains(zip.Entries, e => e.Name == "ImageCaptureService.log");

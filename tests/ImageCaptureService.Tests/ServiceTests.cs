@@ -47,6 +47,12 @@ namespace ImageCaptureService.Tests
                 var response = await http.GetAsync("http://localhost/clientaccesspolicy.xml");
                 Assert.Equal("application/xml", response.Content.Headers.ContentType.MediaType);
                 Assert.Contains("<socket-resource port=\"4509\" protocol=\"tcp\" />", await response.Content.ReadAsStringAsync());
+
+                _service.Restart(("PolicyAllowedDomains", "https://ems.example.org http://theatre.example.org:8080"));
+                var policy = await http.GetStringAsync("http://localhost/clientaccesspolicy.xml");
+                Assert.Contains("<domain uri=\"https://ems.example.org\"/>", policy);
+                Assert.Contains("<domain uri=\"http://theatre.example.org:8080\"/>", policy);
+                Assert.DoesNotContain("<domain uri=\"*\"/>", policy);
             }
         }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using Xunit;
 
@@ -35,7 +37,7 @@ namespace PellaBex.Tests
                 Assert.Equal(TriggerDeviceType.DLL2253, trigger.DeviceType);
                 Assert.Equal("Sensoray 2253 Capture A", trigger.deviceInformation.DirectShowVideoStreamName);
                 Assert.Equal(2253017, trigger.deviceInformation.DeviceSerial);
-                Assert.Equal(new Version(1, 2, 27, 2), trigger.deviceInformation.FirmwareVersion);
+                Assert.Equal(new Version(1, 2, 27, 0), trigger.deviceInformation.FirmwareVersion);
                 Assert.True(trigger.GetVideoSignalStatus().SignalLocked);
 
                 Pulse(devices, "mid2253/gpio", "1");
@@ -63,7 +65,7 @@ namespace PellaBex.Tests
         }
 
         [Fact]
-        public void Stopped_sensoray_trigger_reports_no_more_edges()
+        public void Stopped_triggers_report_no_more_edges()
         {
             using (var devices = new StubDevices())
             {
@@ -74,6 +76,54 @@ namespace PellaBex.Tests
                 Pulse(devices, "mid2253/gpio", "1");
                 Thread.Sleep(200);
                 Assert.Empty(edges);
+
+                // Stopped before its polling thread has started.
+                devices.AttachXi100d(new Version(1, 1));
+                var dongle = new GCSTrigger(TriggerDeviceType.XI100D_SDI, TriggerEdgeType.Both);
+                dongle.triggered += edges.Enqueue;
+                dongle.Stop();
+                Pulse(devices, "xi100d/gpio", "1");
+                Thread.Sleep(200);
+                Assert.Empty(edges);
+            }
+        }
+
+        [Fact]
+        public void Sensoray_interpolate_mode_reads_back_what_was_set()
+        {
+            using (var devices = new StubDevices())
+            {
+                devices.Write("mid2253/gpio", "0");
+                var board = new Sensoray2253();
+                board.InterpolateMode = S2253_InterpolateMode.On;
+                Assert.Equal(S2253_InterpolateMode.On, board.InterpolateMode);
+                board.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void Example_in_a_64_bit_process_reads_the_board_through_the_x64_library()
+        {
+            using (var devices = new StubDevices())
+            {
+                devices.Write("mid2253/gpio", "0");
+                var folder = Path.Combine(devices.Root, "example");
+                Directory.CreateDirectory(folder);
+                foreach (var file in new[] { "PellaBexExample.exe", "PellaBex.dll", "HidLibrary.dll", "mid2253_x64.dll" })
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(folder, file));
+                // A 32-bit build of the library, which a 64-bit process cannot load.
+                File.WriteAllBytes(Path.Combine(folder, "mid2253.dll"), new byte[] { (byte)'M', (byte)'Z', 0x90, 0 });
+
+                var start = new ProcessStartInfo("mono", "PellaBexExample.exe 1") { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true };
+                using (var example = Process.Start(start))
+                {
+                    var output = example.StandardOutput.ReadToEnd();
+                    example.WaitForExit();
+                    Assert.True(Environment.Is64BitProcess);
+                    Assert.Contains("DeviceType: DLL2253", output);
+                    Assert.Contains("FirmwareVersion: 1.2.27.0", output);
+                    Assert.Contains("Stopped", output);
+                }
             }
         }
 

@@ -237,10 +237,10 @@ namespace PellaBex
         }
 
         /// <summary>
-        /// Created inside the Magewell polling loop, so it is null until that worker has started;
-        /// all device writes go through it to keep HID access on one thread.
+        /// Drained by the Magewell polling loop; all device writes go through it to keep HID access
+        /// on one thread.
         /// </summary>
-        private ConcurrentQueue<Object> SendToMagewellDeviceQueue;
+        private ConcurrentQueue<Object> SendToMagewellDeviceQueue = new ConcurrentQueue<Object>();
 
         private void SerialWrite(string message)
         {
@@ -355,10 +355,6 @@ namespace PellaBex
         /// </summary>
         private void DoWorkMagewellSDI(object sender, DoWorkEventArgs e)
         {   
-            // The queue is created on the worker thread, so anything enqueued before this point
-            // would throw on a null queue.
-            SendToMagewellDeviceQueue = new ConcurrentQueue<Object>();
-
             bool read; bool checkEdge = false;
 
             bool val1, val2;

@@ -76,6 +76,9 @@ namespace PellaBex
         [DllImport("mid2253.dll", EntryPoint = "S2253_SetInterpolateMode")]
         private static extern int S2253_SetInterpolateMode(S2253_InterpolateMode interpolateMode, int DeviceID);
 
+        [DllImport("mid2253.dll", EntryPoint = "S2253_GetInterpolateMode")]
+        private static extern int S2253_GetInterpolateMode(ref S2253_InterpolateMode interpolateMode, int DeviceID);
+
         [DllImport("mid2253.dll", EntryPoint = "S2253_GetBitrate")]
         private static extern int S2253_GetBitrate(ref int pBitrate, int DeviceID, int StreamIndex);
 
@@ -181,6 +184,9 @@ namespace PellaBex
         [DllImport("mid2253_x64.dll", EntryPoint = "S2253_SetInterpolateMode")]
         private static extern int S2253_SetInterpolateMode_x64(S2253_InterpolateMode interpolateMode, int DeviceID);
 
+        [DllImport("mid2253_x64.dll", EntryPoint = "S2253_GetInterpolateMode")]
+        private static extern int S2253_GetInterpolateMode_x64(ref S2253_InterpolateMode interpolateMode, int DeviceID);
+
         [DllImport("mid2253_x64.dll", EntryPoint = "S2253_GetBitrate")]
         private static extern int S2253_GetBitrate_x64(ref int pBitrate, int DeviceID, int StreamIndex);
 
@@ -219,6 +225,12 @@ namespace PellaBex
 
         [DllImport("mid2253_x64.dll", EntryPoint = "S2253_SetPreviewType")]
         private static extern int S2253_SetPreviewType_x64(S2253_PreviewType previewType, int DeviceID, int StreamIndex);
+
+        [DllImport("mid2253_x64.dll", EntryPoint = "S2253_GetVersions")]
+        private static extern int S2253_GetVersions_x64(ref S2253_VersionInfo versionInfo, int DeviceID);
+
+        [DllImport("mid2253_x64.dll", EntryPoint = "S2253_GetParam")]
+        private static extern int S2253_GetParam_x64(S2253_PARAM paramID, ref int param, int DeviceID, int StreamIndex);
 
         /// <summary>
         /// This field is never assigned in this class, so it is always 0 and every call addresses
@@ -278,17 +290,23 @@ namespace PellaBex
                 VideoSystem = S2253_VideoSystem.PAL;
 
                 S2253_VersionInfo versionInfo = new S2253_VersionInfo();
-                S2253_GetVersions(ref versionInfo, 0);
-                // dll_Version keeps major in bits 24-31 and minor in bits 16-23, for example
-                // 0x01020304 gives major 1 and minor 2.
+                if (Environment.Is64BitProcess)
+                    S2253_GetVersions_x64(ref versionInfo, 0);
+                else
+                    S2253_GetVersions(ref versionInfo, 0);
+                // dll_Version keeps major in bits 24-31, minor in bits 16-23 and minor2 in bits
+                // 8-15, for example 0x01020304 gives major 1, minor 2 and minor2 3.
                 UInt32 major = (versionInfo.dll_Version >> 24) & 0xFF;
                 UInt32 minor = (versionInfo.dll_Version >> 16) & 0xFF;
-                UInt32 minor2 = (versionInfo.dll_Version >> 16) & 0xFF;
+                UInt32 minor2 = (versionInfo.dll_Version >> 8) & 0xFF;
 
                 int firmwareVersion = 0;
                 // The firmware number becomes the Build part of the version. It stays 0 if the
                 // call does not write it.
-                S2253_GetParam(S2253_PARAM.MID2253_PARAM_FIRMWARE, ref firmwareVersion, 0, 0);
+                if (Environment.Is64BitProcess)
+                    S2253_GetParam_x64(S2253_PARAM.MID2253_PARAM_FIRMWARE, ref firmwareVersion, 0, 0);
+                else
+                    S2253_GetParam(S2253_PARAM.MID2253_PARAM_FIRMWARE, ref firmwareVersion, 0, 0);
 
                 // Version throws ArgumentOutOfRangeException for a negative part. The masked
                 // values are 0..255, so only a negative firmwareVersion can throw here.
@@ -297,7 +315,10 @@ namespace PellaBex
                 int state = 0;
                 // The return code stored here is the baseline for GetGPIOInput. A nonzero value at
                 // this point does not mark the device lost.
-                LastGetGPIOSuccess = S2253_GetGpioInput(ref state, BoardToUse); // NB was checking return from this and closing if not 0-success, but 2253 occasionally returns 1 so now assume device ok and plan to discover if failure when actually reads state below.
+                if (Environment.Is64BitProcess)
+                    LastGetGPIOSuccess = S2253_GetGpioInput_x64(ref state, BoardToUse);
+                else
+                    LastGetGPIOSuccess = S2253_GetGpioInput(ref state, BoardToUse); // NB was checking return from this and closing if not 0-success, but 2253 occasionally returns 1 so now assume device ok and plan to discover if failure when actually reads state below.
             }
         }
 
@@ -627,9 +648,9 @@ namespace PellaBex
             S2253_InterpolateMode interpolateMode = S2253_InterpolateMode.Off;
 
             if (Environment.Is64BitProcess)
-                S2253_SetInterpolateMode_x64(interpolateMode, BoardToUse);
+                S2253_GetInterpolateMode_x64(ref interpolateMode, BoardToUse);
             else
-                S2253_SetInterpolateMode(interpolateMode, BoardToUse);
+                S2253_GetInterpolateMode(ref interpolateMode, BoardToUse);
 
             return interpolateMode;
         }

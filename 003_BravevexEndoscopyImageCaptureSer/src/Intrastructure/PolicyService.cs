@@ -7,12 +7,16 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Intrastructure
     {
         public System.IO.Stream GetSilverlightPolicy()
         {
+            // Only the origins configured in PolicyAllowedDomains may open the socket.
+            string domains = string.Concat((Settings.PolicyAllowedDomains ?? string.Empty)
+                .Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries)
+                .Select(domain => $@"
+                <domain uri=""{System.Security.SecurityElement.Escape(domain)}""/>"));
             string policy = @"<?xml version=""1.0"" encoding=""utf-8""?>
 <access-policy>
     <cross-domain-access>
         <policy>
-            <allow-from http-request-headers=""*"">
-                <domain uri=""*""/>
+            <allow-from http-request-headers=""*"">" + domains + @"
             </allow-from>
             <grant-to>
                 <socket-resource port=""4509"" protocol=""tcp"" />

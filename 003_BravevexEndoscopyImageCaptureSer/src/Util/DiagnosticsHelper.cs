@@ -77,9 +77,10 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Util
             // access when away from the lab.
             try
             {
-                // Tries the resolved host name first, then the plain host name, then the machine
-                // name, and finally a random placeholder, so it never returns null or throws.
-                return Dns.GetHostEntry(Dns.GetHostName()).HostName;
+                // Tries the NetBIOS machine name first, then the plain host name, then the
+                // resolved host name, and finally a random placeholder, so it never returns null
+                // or throws.
+                return Environment.MachineName;
             }
             catch
             {
@@ -95,7 +96,7 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Util
 
             try
             {
-                return Environment.MachineName;
+                return Dns.GetHostEntry(Dns.GetHostName()).HostName;
             }
             catch
             {

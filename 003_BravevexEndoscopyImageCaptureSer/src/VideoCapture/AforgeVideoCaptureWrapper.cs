@@ -117,12 +117,13 @@ namespace Bravevex.Endoscopy.ImageCaptureService.VideoCapture
                     if (Settings.StoreMediaLocally)
                     {
                         var videoFileName = Path.GetFileName(_currentTempFilePath);
-                        newFilePath = Path.Combine(StoredMediaDirectory, videoFileName);
-                        // If no frame ever arrived the temp file does not exist and nothing is
-                        // moved, but the path in the media directory is still returned. File.Move
-                        // throws if the target already exists.
+                        // If no frame ever arrived the temp file does not exist, nothing is moved
+                        // and no path is returned. A file of the same name in the media directory
+                        // is replaced, as File.Move throws if the target already exists.
                         if (File.Exists(_currentTempFilePath))
                         {
+                            newFilePath = Path.Combine(StoredMediaDirectory, videoFileName);
+                            File.Delete(newFilePath);
                             File.Move(_currentTempFilePath, newFilePath);
                         }
                     }
@@ -196,8 +197,8 @@ namespace Bravevex.Endoscopy.ImageCaptureService.VideoCapture
             var fileList = Directory.EnumerateFiles(StoredMediaDirectory, $"*_{identifier}.mp4").ToList();
             if (fileList.Count() == 1)
             {
-                // There's only one file, return!
-                return Path.Combine(StoredMediaDirectory, fileList[0]);
+                // There's only one file, return! Its path already starts with the directory.
+                return fileList[0];
             }
             // The file either doesn't exist, or there's more than one file that matches the id somehow
             return null;                

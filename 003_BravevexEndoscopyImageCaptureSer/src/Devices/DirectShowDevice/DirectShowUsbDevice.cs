@@ -104,6 +104,14 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Devices.DirectShowDevice
             {
                 _logger.Info("Starting DirectShow Device");
 
+                // A device stopped before starts again with a new trigger monitor.
+                _isShutDown = false;
+                if (_trigger == null)
+                {
+                    _trigger = new GCSTrigger(TriggerDeviceType.XI100D_SDI, TriggerEdgeType.FallingEdge);
+                    _trigger.triggered += Triggered;
+                }
+
                 // first attempt to get the device information from config
 
                 string deviceMoniker = null;
@@ -271,11 +279,13 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Devices.DirectShowDevice
             {
                 VideoCaptureDevice captureDevice = (VideoCaptureDevice)sender;
                 captureDevice.NewFrame -= video_NewFrame;
+                // This handler runs on the capture thread, so it signals the stop without waiting
+                // for that thread to end.
                 captureDevice.SignalToStop();
-                captureDevice.WaitForStop();
 
                 _videoSource = null;
                 _logger.Warn("Video feed disabled (new frame handler)");
+                return;
             }
 
             if (_frameMillisecondsMaxFrequency.HasValue && !_frameTimer.IsRunning)

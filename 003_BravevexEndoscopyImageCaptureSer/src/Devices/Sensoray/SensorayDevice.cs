@@ -88,6 +88,14 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Devices.Sensoray
             {
                 _logger.Info("Starting Sensoray Device");
 
+                // A device stopped before starts again with a new trigger monitor.
+                _isShutDown = false;
+                if (_trigger == null)
+                {
+                    _trigger = new GCSTrigger(TriggerDeviceType.DLL2253, TriggerEdgeType.FallingEdge);
+                    _trigger.triggered += Triggered;
+                }
+
                 string deviceMoniker = Utils.GetMonikerForCaptureDevice(CaptureDeviceName);
 
                 if (deviceMoniker == null)
@@ -275,11 +283,13 @@ namespace Bravevex.Endoscopy.ImageCaptureService.Devices.Sensoray
             {
                 VideoCaptureDevice captureDevice = (VideoCaptureDevice)sender;
                 captureDevice.NewFrame -= video_NewFrame;
+                // This handler runs on the capture thread, so it signals the stop without waiting
+                // for that thread to end.
                 captureDevice.SignalToStop();
-                captureDevice.WaitForStop();
 
                 _videoSource = null;
                 _logger.Warn("Video feed disabled (new frame handler)");
+                return;
             }
             
             // ensure Sensoray device remains in the correct mode.
