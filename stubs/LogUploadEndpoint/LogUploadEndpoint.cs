@@ -69,8 +69,6 @@ namespace LogUploadEndpoint
                     }
                     Console.WriteLine($"{DateTime.Now:O} upload from {upload["MachineName"]}: {response.StatusCode}");
                     var body = Encoding.UTF8.GetBytes(answer);
-                    // Each answer closes its connection, so Dispose finds none still open.
-                    response.KeepAlive = false;
                     response.ContentType = "application/json";
                     response.OutputStream.Write(body, 0, body.Length);
                 }

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Bravevex.EMS.ImageCaptureTestClient.ImageCaptureRef;
 using Xunit;
@@ -164,7 +165,25 @@ namespace ImageCaptureService.Tests
 
         public TestClient()
         {
-            Proxy = new ImageCaptureServiceClient(new InstanceContext(this), Binding(), new EndpointAddress("net.tcp://localhost:4509/ImageCapture"));
+            for (var attempt = 1; ; attempt++)
+            {
+                Proxy = new ImageCaptureServiceClient(new InstanceContext(this), Binding(), new EndpointAddress("net.tcp://localhost:4509/ImageCapture"));
+                if (Opened(Proxy) || attempt == 3)
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Mono's net.tcp client can wait without end for the service's answer to a new connection's
+        /// preamble (seen right after another client was aborted): a channel not open within 10 s
+        /// is aborted, for the caller to try a new one.
+        /// </summary>
+        static bool Opened(ICommunicationObject channel)
+        {
+            if (Task.Run(() => channel.Open()).Wait(10000))
+                return true;
+            channel.Abort();
+            return false;
         }
 
         public static NetTcpBinding Binding()
@@ -221,7 +240,12 @@ namespace ImageCaptureService.Tests
         public Contract.IImageCaptureService OpenServiceContract()
         {
             _factory = new DuplexChannelFactory<Contract.IImageCaptureService>(new InstanceContext(new ContractCallback(this)), Binding(), new EndpointAddress("net.tcp://localhost:4509/ImageCapture"));
-            return _factory.CreateChannel();
+            for (var attempt = 1; ; attempt++)
+            {
+                var channel = _factory.CreateChannel();
+                if (Opened((ICommunicationObject)channel) || attempt == 3)
+                    return channel;
+            }
         }
 
         DuplexChannelFactory<Contract.IImageCaptureService> _factory;
