@@ -165,25 +165,25 @@ namespace ImageCaptureService.Tests
 
         public TestClient()
         {
-            for (var attempt = 1; ; attempt++)
-            {
-                Proxy = new ImageCaptureServiceClient(new InstanceContext(this), Binding(), new EndpointAddress("net.tcp://localhost:4509/ImageCapture"));
-                if (Opened(Proxy) || attempt == 3)
-                    break;
-            }
+            Proxy = Open(() => new ImageCaptureServiceClient(new InstanceContext(this), Binding(), new EndpointAddress("net.tcp://localhost:4509/ImageCapture")));
         }
 
         /// <summary>
         /// Mono's net.tcp client can wait without end for the service's answer to a new connection's
         /// preamble (seen right after another client was aborted): a channel not open within 10 s
-        /// is aborted, for the caller to try a new one.
+        /// is aborted and a new one created, three at most.
         /// </summary>
-        static bool Opened(ICommunicationObject channel)
+        static T Open<T>(Func<T> create)
         {
-            if (Task.Run(() => channel.Open()).Wait(10000))
-                return true;
-            channel.Abort();
-            return false;
+            for (var attempt = 1; ; attempt++)
+            {
+                var channel = (ICommunicationObject)create();
+                if (Task.Run(() => channel.Open()).Wait(10000))
+                    return (T)channel;
+                channel.Abort();
+                if (attempt == 3)
+                    return (T)channel;
+            }
         }
 
         public static NetTcpBinding Binding()
@@ -240,12 +240,7 @@ namespace ImageCaptureService.Tests
         public Contract.IImageCaptureService OpenServiceContract()
         {
             _factory = new DuplexChannelFactory<Contract.IImageCaptureService>(new InstanceContext(new ContractCallback(this)), Binding(), new EndpointAddress("net.tcp://localhost:4509/ImageCapture"));
-            for (var attempt = 1; ; attempt++)
-            {
-                var channel = _factory.CreateChannel();
-                if (Opened((ICommunicationObject)channel) || attempt == 3)
-                    return channel;
-            }
+            return Open(_factory.CreateChannel);
         }
 
         DuplexChannelFactory<Contract.IImageCaptureService> _factory;
